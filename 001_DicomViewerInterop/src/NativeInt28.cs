@@ -1,0 +1,16 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 28-byte native block. Only its size matters here.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 28)]
+[NativeCppClass]
+internal struct NativeInt28
+{
+	private int value;
+}

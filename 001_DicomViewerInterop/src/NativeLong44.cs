@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 44-byte native block. Managed code relies only on its size.
+/// </summary>
+[UnsafeValueType]
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 44)]
+internal struct NativeLong44
+{
+	private long value;
+}

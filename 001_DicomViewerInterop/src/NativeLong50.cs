@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 50-byte native block. Managed code relies only on its size.
+/// </summary>
+[UnsafeValueType]
+[StructLayout(LayoutKind.Sequential, Size = 50)]
+[NativeCppClass]
+internal struct NativeLong50
+{
+	private long value;
+}

@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 51-byte native block. Managed code relies only on its size.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 51)]
+[UnsafeValueType]
+[NativeCppClass]
+internal struct NativeLong51
+{
+	private long value;
+}

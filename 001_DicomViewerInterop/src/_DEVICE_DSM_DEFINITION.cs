@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 28-byte native structure. Only its size is visible to managed code.
+/// </summary>
+[NativeCppClass]
+[UnsafeValueType]
+[StructLayout(LayoutKind.Sequential, Size = 28)]
+internal struct _DEVICE_DSM_DEFINITION
+{
+	private int value;
+}

@@ -1,0 +1,17 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 16-byte native structure. Only its size is visible to managed code.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[UnsafeValueType]
+[NativeCppClass]
+internal struct _EVENT_DESCRIPTOR
+{
+	private long value;
+}

@@ -1,0 +1,16 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+
+/// <summary>
+/// Opaque 16-byte native structure. Only its size is visible here.
+/// </summary>
+[NativeCppClass]
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+internal struct __crt_locale_data_public
+{
+	private long value;
+}
