@@ -341,6 +341,63 @@ namespace DicomViewerInterop
 		}
 
 		/// <summary>
+		/// Tables are 768 bytes: 256 red entries, then 256 green, then 256 blue.
+		/// </summary>
+		public static void SetLookupTable2(int windowHandle, byte[] table)
+		{
+			Module1.SI_SetLookupTable2(windowHandle, table);
+		}
+
+		public static void SetFusionLookupTable2(int windowHandle, byte[] table)
+		{
+			Module1.SI_SetFusionLookupTable2(windowHandle, table);
+		}
+
+		public static int GetSliceIndex(int windowHandle)
+		{
+			return Module1.SI_GetSliceIndex(windowHandle);
+		}
+
+		public static void ConvertPETDoseRangeByUnit(int windowHandle, SIEPixelWWWLUnit inputUnit, double inputMin, double inputMax, SIEPixelWWWLUnit outputUnit, ref double outputMin, ref double outputMax)
+		{
+			Module1.SI_ConvertPETDoseRangeByUnit(windowHandle, (SINOIMAGEVIEWER.SIE_PixelWWWLUnit)inputUnit, inputMin, inputMax, (SINOIMAGEVIEWER.SIE_PixelWWWLUnit)outputUnit, ref outputMin, ref outputMax);
+		}
+
+		public static void GetPixelWWWLUnit(int windowHandle, ref SIEPixelWWWLUnit unit)
+		{
+			SINOIMAGEVIEWER.SIE_PixelWWWLUnit nativeUnit = (SINOIMAGEVIEWER.SIE_PixelWWWLUnit)unit;
+			Module1.SI_GetPixelUnit(windowHandle, ref nativeUnit);
+			unit = (SIEPixelWWWLUnit)nativeUnit;
+		}
+
+		/// <summary>
+		/// Captures the view at the requested width and height; the native side fills one RGB
+		/// triple per pixel, row by row.
+		/// </summary>
+		public static void CaptureView(int windowHandle, ref SISCaptureView view)
+		{
+			byte[] rgb = new byte[view.width * view.height * 3];
+			Module1.SI_CaptureView(windowHandle, view.width, view.height, rgb);
+			view.count = view.width * view.height;
+			view.pixel = new SISColor[view.count];
+			for (int i = 0; i < view.count; i++)
+			{
+				view.pixel[i] = new SISColor { Red = rgb[i * 3], Green = rgb[i * 3 + 1], Blue = rgb[i * 3 + 2] };
+			}
+		}
+
+		/// <summary>
+		/// Kept in a field so the delegate the native side calls lives as long as this wrapper.
+		/// </summary>
+		private StatusNotifyCallBackDelegate statusNotifyCallBack;
+
+		public void SetCallBack(int windowHandle)
+		{
+			this.statusNotifyCallBack = new StatusNotifyCallBackDelegate(this.StatusNotifyCallBack);
+			Module1.SI_SetStatusNotifyCallBack(windowHandle, this.statusNotifyCallBack);
+		}
+
+		/// <summary>
 		/// Raised when the user double-clicks in a view.
 		/// </summary>
 		public event Action OnMouseDBClicked;

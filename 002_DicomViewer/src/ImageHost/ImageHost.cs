@@ -415,7 +415,7 @@ namespace DicomViewer.ImageHost
                         SISColor temp = view.pixel[x + y * view.width];
                         // The three-argument FromArgb sets alpha to 255, so the saved PNG is fully
                         // opaque.
-                        System.Drawing.Color c = System.Drawing.Color.FromArgb(temp.r, temp.g, temp.b);
+                        System.Drawing.Color c = System.Drawing.Color.FromArgb(temp.Red, temp.Green, temp.Blue);
                         bmp.SetPixel(x, y, c);
                     }
                 }

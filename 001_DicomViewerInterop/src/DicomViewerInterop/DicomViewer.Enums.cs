@@ -1,0 +1,127 @@
+namespace DicomViewerInterop
+{
+	// Each managed enum is cast straight to the native enum of the same name, so the numbers here
+	// follow the native definitions. Where the callers spell one value several ways, the other
+	// spellings are members equal to the first name.
+
+	public enum SIEMouseButton
+	{
+		SIE_MOUSE_BUTTON_LEFT = 0,
+		SIE_MOUSE_BUTTON_MIDDLE = 1,
+		SIE_MOUSE_BUTTON_RIGHT = 2,
+		SIE_LEFT = SIE_MOUSE_BUTTON_LEFT,
+		Left = SIE_MOUSE_BUTTON_LEFT,
+		SIE_MIDDLE = SIE_MOUSE_BUTTON_MIDDLE,
+		SIE_RIGHT = SIE_MOUSE_BUTTON_RIGHT
+	}
+
+	public enum SIEBrowserMouseAction
+	{
+		ActionNone = 0,
+		ActionPosition = 1,
+		ActionScout = 2,
+		ActionPaging = 3,
+		ActionPan = 4,
+		SIE_BROWSER_MOUSE_ZOOM = 5,
+		SIE_BROWSER_MOUSE_ADJUST_WINDOWLEVEL = 6,
+		ActionRotate = 7,
+		ActionZoom = SIE_BROWSER_MOUSE_ZOOM,
+		ActionWWWL = SIE_BROWSER_MOUSE_ADJUST_WINDOWLEVEL
+	}
+
+	public enum SIELayout
+	{
+		SIE_1x1_LAYOUT = 0,
+		SIE_LAYOUT_1x2 = 1,
+		L2X1 = 2,
+		SIE_2x2_LAYOUT = 3,
+		L2X3 = 4,
+		L3X2 = 5,
+		L3X3 = 6,
+		SIE_LAYOUT_SINGLE_HORIZONTAL_3 = 7,
+		SIE_LAYOUT_SINGLE_VERTICAL_3 = 8,
+		SIE_LAYOUT_DOUBLE_1 = 9,
+		SIE_LAYOUT_DOUBLE_2 = 10,
+		SIE_LAYOUT_DOUBLE_3 = 11,
+		L1X1 = SIE_1x1_LAYOUT,
+		L1X2 = SIE_LAYOUT_1x2,
+		L2X2 = SIE_2x2_LAYOUT,
+		SIE_LAYOUT_1x3 = SIE_LAYOUT_SINGLE_HORIZONTAL_3,
+		SIE_LAYOUT_3x1 = SIE_LAYOUT_SINGLE_VERTICAL_3,
+		SIE_LAYOUT_2_1 = SIE_LAYOUT_DOUBLE_1
+	}
+
+	public enum SIEROIType
+	{
+		SIE_ROI_TYPE_LINE = 0,
+		SIE_ROI_TYPE_CIRCLE = 1,
+		SIE_ROI_TYPE_MARK = 2,
+		SIE_ROI_DISTANCE = SIE_ROI_TYPE_LINE,
+		Distance = SIE_ROI_TYPE_LINE,
+		SIE_ROI_ELLIPSE = SIE_ROI_TYPE_CIRCLE,
+		Ellipse = SIE_ROI_TYPE_CIRCLE,
+		SIE_ROI_TEXT = SIE_ROI_TYPE_MARK,
+		Text = SIE_ROI_TYPE_MARK
+	}
+
+	public enum SIEViewOrientation
+	{
+		SIE_VIEW_ORIENTATION_AXIAL = 0,
+		SIE_VIEW_ORIENTATION_CORONAL = 1,
+		SIE_VIEW_ORIENTATION_SAGITTAL = 2,
+		Axial = SIE_VIEW_ORIENTATION_AXIAL,
+		Coronal = SIE_VIEW_ORIENTATION_CORONAL,
+		Sagittal = SIE_VIEW_ORIENTATION_SAGITTAL
+	}
+
+	public enum SIELookupTable
+	{
+		SIE_LOOKUP_TABLE_GRAY = 0
+	}
+
+	public enum SIEOpacityMode
+	{
+		SIE_OPACITY_MODE_LINEAR = 0,
+		SIE_OPACITY_MODE_LOG = 1
+	}
+
+	/// <summary>
+	/// The numbers are also the values of ProfileManager.GetUnitValueList, which the toolbars cast
+	/// to this enum: 1 uptake, 3 SUVbw, 4 SUL, 5 SUVbsa.
+	/// </summary>
+	public enum SIEPixelWWWLUnit
+	{
+		SIE_PIXEL_WWWL_UNIT_UPTAKE = 1,
+		SIE_PIXEL_WWWL_UNIT_SUV = 3,
+		SIE_PIXEL_WWWL_UNIT_SUL = 4,
+		SIE_PIXEL_WWWL_UNIT_SUVBSA = 5,
+		SIE_PIXEL_WWWL_UNIT_MM = SIE_PIXEL_WWWL_UNIT_SUV,
+		Percentage = SIE_PIXEL_WWWL_UNIT_SUV
+	}
+
+	public enum SIEMPRMouseAction
+	{
+		SIE_MPR_MOUSEACTION_TYPE_NONE = 0,
+		SIE_MPR_MOUSEACTION_TYPE_LOCATE = 1,
+		SIE_MPR_MOUSEACTION_TYPE_PAN = 2,
+		SIE_MPR_MOUSEACTION_TYPE_ZOOM = 3,
+		SIE_MPR_MOUSEACTION_TYPE_WWWL = 4,
+		SIE_MPR_MOUSEACTION_TYPE_ROTATE = 5,
+		SIE_MPR_MOUSEACTION_TYPE_ROI = 6,
+		SIE_MPR_MOUSE_ADJUST_WINDOW = 7,
+		SIE_MPR_MOUSE_ADJUST_WINDOWLEVEL = SIE_MPR_MOUSEACTION_TYPE_WWWL
+	}
+
+	public enum SIEFusionMouseAction
+	{
+		SIE_FUSION_MOUSE_ACTION_PAGING = 0,
+		SIE_FUSION_MOUSE_ACTION_SELECT = 1,
+		SIE_FUSION_MOUSE_ACTION_SELECT_CROSS_POINT = 2,
+		SIE_FUSION_MOUSE_ACTION_TRANSLATE = 3,
+		SIE_FUSION_MOUSE_ACTION_ZOOM = 4,
+		SIE_FUSION_MOUSE_ACTION_WINDOW_LEVEL = 5,
+		SIE_FUSION_MOUSE_ACTION_LEVEL_ROTATE = 6,
+		SIE_FUSION_MOUSE_ADJUST_FUSE_PERCENT = 7,
+		SIE_FUSION_MOUSE_ADJUST_WINDOWLEVEL = SIE_FUSION_MOUSE_ACTION_WINDOW_LEVEL
+	}
+}
