@@ -9,7 +9,6 @@ using DicomViewer.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
 using DicomViewer.UserControls.Common;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Windows.Media.Media3D;
 using System.Windows.Media;
 using DicomViewer.Logic;
@@ -24,13 +23,10 @@ using DicomViewer.Data.Enums;
 using GalaSoft.MvvmLight.Command;
 using System.Diagnostics;
 using Dicom.Imaging;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Windows.Shell;
 using System.ComponentModel;
-using DicomViewer.UserControls.PeConfig;
 using DicomViewer.Data.Update;
 using System.Diagnostics;
-using DicomViewer.Logic.Update;
 using CommonServiceLocator;
 
 namespace DicomViewer
@@ -91,6 +87,8 @@ namespace DicomViewer
             Messenger.Default.Register<TabItemWithClose>(this, "AddTabItem", AddTabItem);
             Messenger.Default.Register<DicomFileProgess>(this, "LoadProgess", LoadProgess);
             Messenger.Default.Register<DicomFileDto>(this, "ShowAnonyous", ShowAnonyous);
+            // Tabs that MainViewModel drops (close, close others, clear) leave the tab control too.
+            ServiceLocator.Current.GetInstance<MainViewModel>().TabItems.CollectionChanged += TabItems_CollectionChanged;
             //获取字体名称
             string fontName = System.Configuration.ConfigurationManager.AppSettings["ApplicationFontFamily"];
             this.FontFamily = new FontFamily(fontName);
@@ -187,6 +185,33 @@ namespace DicomViewer
         {
             this.tabControlView.Items.Add(item);
         }
+        private void TabItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            var tabItems = ServiceLocator.Current.GetInstance<MainViewModel>().TabItems;
+            foreach (var tab in this.tabControlView.Items.Cast<TabItemWithClose>().Where(t => !tabItems.Contains(t)).ToList())
+            {
+                this.tabControlView.Items.Remove(tab);
+            }
+        }
+
+        private void treeDicom_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentDicomFile = e.NewValue as DicomFileDto;
+        }
+
+        /// <summary>
+        /// Dragging a series starts a drag with its DicomFileDto, which tabControlView_Drop opens
+        /// in 2D.
+        /// </summary>
+        private void treeDicom_PreviewMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            var series = ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentDicomFile;
+            if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && series != null && series.SeriesDicomList.Count > 0)
+            {
+                DragDrop.DoDragDrop(this.treeDicom, new DataObject(typeof(DicomFileDto), series), DragDropEffects.Copy);
+            }
+        }
+
         private void LoadProgess(DicomFileProgess dicomLoadProgess)
         {
             TaskbarItemInfo tbif = new TaskbarItemInfo();
@@ -252,6 +277,7 @@ namespace DicomViewer
             if (d is DicomFileDto)
             {
                 ServiceLocator.Current.GetInstance<DicomFileViewModel>().Dicom2D();
+                e.Handled = true;
             }
         }
         #endregion

@@ -79,7 +79,7 @@ namespace DicomViewer.ImageHost
             MessageManager.SendMsg<DBNull>(null, "HideLoading");
         }
 
-        public async Task LoadFusionFromFolderAsync(string CTfolder, string PETfolder,int index, Action LoadSerirsCompleted = null)
+        public async Task LoadFusionFromFolderAsync(string CTfolder, string PETfolder,int index = 0, Action LoadSerirsCompleted = null)
         {
             if (!Directory.Exists(CTfolder))
             {

@@ -1,7 +1,7 @@
 using DicomViewer.Common;
-using DicomViewer.Config;
 using DicomViewer.Data;
 using DicomViewer.Data.Dicom;
+using DicomViewer.Data.Enums;
 using DicomViewer.Infrastructure;
 using DicomViewer.UserControls.Common;
 using GalaSoft.MvvmLight;
