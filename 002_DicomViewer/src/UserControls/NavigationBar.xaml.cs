@@ -1227,9 +1227,10 @@ namespace DicomViewer.UserControls
             if (imageHost == null)
                 return;
 
-            // obj is cast with "as", so a non-ClutProfile argument leaves item null and the
-            // foreach below throws.
+            // The slider reports null when its selection is cleared, e.g. when Source is set again.
             var item = obj as ClutProfile;
+            if (item == null)
+                return;
             // This builds the same 768-byte red/green/blue layout as Clut_OnSelectionChanged. Keep
             // the two in step if the table format changes.
             byte[] abt = new byte[768];

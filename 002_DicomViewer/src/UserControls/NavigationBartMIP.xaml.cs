@@ -1364,6 +1364,10 @@ namespace DicomViewer.UserControls
             }
 
             ClutProfile item = obj as ClutProfile;
+            if (item == null)
+            {
+                return;
+            }
             // Same 3×256 layout as in Clut_OnSelectionChanged: red at offset 0, green at 256, blue
             // at 512. Channels not listed stay zero.
             byte[] colors = new byte[768];

@@ -1,12 +1,13 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace DicomViewer.UserControls.Common
 {
     /// <summary>
-    /// An ExpandButton that stays checked: a click flips IsToggleChecked before Click is raised,
-    /// and every change of IsToggleChecked raises ToggleButtonCheckedChanged. Buttons of one Group
-    /// exclude each other through ExpandToggleButtonGroupSelector.
+    /// An ExpandButton that stays checked: a click flips IsToggleChecked, raises Click and then
+    /// ToggleButtonCheckedChanged; a change made from code raises ToggleButtonCheckedChanged at
+    /// once. Buttons of one Group exclude each other through ExpandToggleButtonGroupSelector.
     /// </summary>
     public class ExpandToggleButton : ExpandButton
     {
@@ -38,17 +39,38 @@ namespace DicomViewer.UserControls.Common
             remove { RemoveHandler(ToggleButtonCheckedChangedEvent, value); }
         }
 
+        private bool clicking;
+
         protected override void OnClick()
         {
-            IsToggleChecked = !IsToggleChecked;
-            base.OnClick();
+            clicking = true;
+            try
+            {
+                IsToggleChecked = !IsToggleChecked;
+                base.OnClick();
+            }
+            finally
+            {
+                clicking = false;
+            }
+            RaiseEvent(new RoutedEventArgs(ToggleButtonCheckedChangedEvent, this));
         }
 
         private static void OnIsToggleCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var button = (ExpandToggleButton)d;
-            button.MainButton.Background = (bool)e.NewValue ? Brushes.LightSkyBlue : null;
-            button.RaiseEvent(new RoutedEventArgs(ToggleButtonCheckedChangedEvent, button));
+            if ((bool)e.NewValue)
+            {
+                button.MainButton.Background = Brushes.LightSkyBlue;
+            }
+            else
+            {
+                button.MainButton.ClearValue(Control.BackgroundProperty);
+            }
+            if (!button.clicking)
+            {
+                button.RaiseEvent(new RoutedEventArgs(ToggleButtonCheckedChangedEvent, button));
+            }
         }
     }
 }
