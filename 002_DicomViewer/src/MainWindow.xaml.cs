@@ -199,15 +199,30 @@ namespace DicomViewer
             ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentDicomFile = e.NewValue as DicomFileDto;
         }
 
+        private Point? dragStart;
+
+        private void treeDicom_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            dragStart = e.GetPosition(this.treeDicom);
+        }
+
         /// <summary>
-        /// Dragging a series starts a drag with its DicomFileDto, which tabControlView_Drop opens
-        /// in 2D.
+        /// Dragging a series past the system's drag distance starts a drag with its DicomFileDto,
+        /// which tabControlView_Drop opens in 2D. A plain click, as on a check box, starts none.
         /// </summary>
         private void treeDicom_PreviewMouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            var series = ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentDicomFile;
-            if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed && series != null && series.SeriesDicomList.Count > 0)
+            if (e.LeftButton != System.Windows.Input.MouseButtonState.Pressed || dragStart == null)
             {
+                dragStart = null;
+                return;
+            }
+            Vector moved = e.GetPosition(this.treeDicom) - dragStart.Value;
+            var series = ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentDicomFile;
+            if ((Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance)
+                && series != null && series.SeriesDicomList.Count > 0)
+            {
+                dragStart = null;
                 DragDrop.DoDragDrop(this.treeDicom, new DataObject(typeof(DicomFileDto), series), DragDropEffects.Copy);
             }
         }

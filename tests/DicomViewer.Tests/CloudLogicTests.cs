@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CloudService;
 using DicomViewer.Data.Update;
 using DicomViewer.Logic;
+using DicomViewer.Logic.Common;
 using Xunit;
 
 namespace DicomViewer.Tests
@@ -49,7 +50,22 @@ namespace DicomViewer.Tests
             Assert.StartsWith("close " + Environment.MachineName, lines[1]);
             Assert.False(answer.Avaliable);
             Assert.Null(answer.NewVersion);
-            Assert.False(AskVersion(cloud).Avaliable);
+
+            // With no service and a log that cannot be written, the check still answers.
+            if (Directory.Exists(LogHelper.LogFolder))
+            {
+                Directory.Delete(LogHelper.LogFolder, true);
+            }
+            File.WriteAllText(LogHelper.LogFolder, "");
+            try
+            {
+                Assert.False(AskVersion(cloud).Avaliable);
+                cloud.RegisterClient();
+            }
+            finally
+            {
+                File.Delete(LogHelper.LogFolder);
+            }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace DicomViewer.Tests
         [Fact]
         public void ShippedPresetsAndColourTablesAreRead()
         {
-            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            Environment.CurrentDirectory = TestFiles.NewFolder();
 
             List<WindowSetting> presets = ProfileManager.GetWindowProfiles().Settings;
             IList<ClutProfile> tables = ProfileManager.GetClutProfiles();
@@ -27,14 +27,6 @@ namespace DicomViewer.Tests
             Assert.All(tables, t => Assert.Equal(new[] { Color.Red, Color.Green, Color.Blue }, t.Settings.Select(s => s.Color).ToArray()));
             Assert.All(tables.SelectMany(t => t.Settings), s => Assert.Equal(256, s.Mapping.Count));
             Assert.Equal(new[] { "Gray", "InverseGray", "Rainbow", "Hot" }, tables.Select(t => t.DisplayName));
-        }
-
-        [Fact]
-        public void ColourTablesAreNullWhereTheFolderIsMissing()
-        {
-            Environment.CurrentDirectory = TestFiles.NewFolder();
-
-            Assert.Null(ProfileManager.GetClutProfiles());
         }
     }
 }

@@ -1,4 +1,5 @@
 using DicomViewer.Common;
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -307,11 +308,11 @@ namespace DicomViewer.Infrastructure
     public class ProfileManager
     {
         /// <summary>
-        /// These are relative paths, so they resolve against the process's current directory, which
-        /// need not be the executable's folder.
+        /// Both paths lie in the program's own folder, where the build copies Profiles, whatever
+        /// the current directory is.
         /// </summary>
-        public static readonly string WindowProfilePath = "Profiles/WLWW.xml";
-        public static readonly string ClutProfileFolderPath = "Profiles/LookupTable";
+        public static readonly string WindowProfilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles/WLWW.xml");
+        public static readonly string ClutProfileFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles/LookupTable");
 
         public static WindowProfiles GetWindowProfiles()
         {
