@@ -218,9 +218,9 @@ namespace DicomViewer
                 return;
             }
             Vector moved = e.GetPosition(this.treeDicom) - dragStart.Value;
-            var series = ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentDicomFile;
+            var series = ServiceLocator.Current.GetInstance<DicomFileViewModel>().CurrentSeries;
             if ((Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance)
-                && series != null && series.SeriesDicomList.Count > 0)
+                && series != null)
             {
                 dragStart = null;
                 DragDrop.DoDragDrop(this.treeDicom, new DataObject(typeof(DicomFileDto), series), DragDropEffects.Copy);

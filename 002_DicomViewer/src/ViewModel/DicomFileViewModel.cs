@@ -70,7 +70,7 @@ namespace DicomViewer.ViewModel
         /// <summary>
         /// The current entry when it is a series with images, else null.
         /// </summary>
-        private DicomFileDto CurrentSeries
+        public DicomFileDto CurrentSeries
         {
             get { return CurrentDicomFile != null && CurrentDicomFile.SeriesDicomList.Count > 0 ? CurrentDicomFile : null; }
         }
