@@ -242,7 +242,7 @@ namespace DicomViewer
                 // 0.25.
                 double percent = 1.0 / dicomLoadProgess.Max * dicomLoadProgess.Value;
                 tbif.ProgressValue = percent;
-                tbif.ProgressState = TaskbarItemProgressState.Paused;
+                tbif.ProgressState = TaskbarItemProgressState.Normal;
             }
             // A new TaskbarItemInfo replaces the old one on every progress message.
             this.TaskbarItemInfo = tbif;

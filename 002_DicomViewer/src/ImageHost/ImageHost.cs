@@ -407,19 +407,21 @@ namespace DicomViewer.ImageHost
 
                 // The captured buffer is row-major, with view.width pixels per row. For example,
                 // at width 512 the pixel at x=3, y=2 is element 3 + 2*512 = 1027.
-                Bitmap bmp = new Bitmap(view.width, view.height);
-                for (int y = 0; y < view.height; y++)
+                using (Bitmap bmp = new Bitmap(view.width, view.height))
                 {
-                    for (int x = 0; x < view.width; x++)
+                    for (int y = 0; y < view.height; y++)
                     {
-                        SISColor temp = view.pixel[x + y * view.width];
-                        // The three-argument FromArgb sets alpha to 255, so the saved PNG is fully
-                        // opaque.
-                        System.Drawing.Color c = System.Drawing.Color.FromArgb(temp.Red, temp.Green, temp.Blue);
-                        bmp.SetPixel(x, y, c);
+                        for (int x = 0; x < view.width; x++)
+                        {
+                            SISColor temp = view.pixel[x + y * view.width];
+                            // The three-argument FromArgb sets alpha to 255, so the saved PNG is
+                            // fully opaque.
+                            System.Drawing.Color c = System.Drawing.Color.FromArgb(temp.Red, temp.Green, temp.Blue);
+                            bmp.SetPixel(x, y, c);
+                        }
                     }
+                    bmp.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
                 }
-                bmp.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
                 return true;
             }
             catch (Exception ex)

@@ -812,30 +812,29 @@ namespace DicomViewer.UserControls
                 switch (button.Name)
                 {
                     case "m2Dline":
-                        imageHost.CreateRoi(SIEROIType.Distance);
                         this.btn2DMeasurement.Tag = "m2Dline";
                         this.btn2DMeasurement.ImageSource = new BitmapImage(new Uri("/Icons/Navigation/img_2Dline.png", UriKind.Relative));
                         break;
 
                     case "m2Dellipse":
-                        imageHost.CreateRoi(SIEROIType.Ellipse);
                         this.btn2DMeasurement.Tag = "m2Dellipse";
                         this.btn2DMeasurement.ImageSource = new BitmapImage(new Uri("/Icons/Navigation/img_2DEllipse.png", UriKind.Relative));
                         break;
                     case "m2DdeleteSelect":
                         imageHost.RemoveSelectedRoi();
-                        break;
+                        this.popupBtn2DMeasurement.IsOpen = false;
+                        return;
                     case "m2DdeleteAll":
                         imageHost.RemoveAllRoi();
-                        break;
+                        this.popupBtn2DMeasurement.IsOpen = false;
+                        return;
                     default:
                         return;
                 }
 
-                // Any measurement choice, including the delete options, marks the tool active and
-                // raises Click by hand. That makes btn2DMeasurement_Click run the action stored in
-                // Tag a second time. For example, after choosing Line the host gets
-                // CreateRoi(Distance) twice.
+                // A measurement choice marks the tool active and raises Click by hand, so
+                // btn2DMeasurement_Click runs the action now stored in Tag once. The delete options
+                // only delete.
                 btn2DMeasurement.IsToggleChecked = true;
                 btn2DMeasurement.RaiseEvent(new RoutedEventArgs(ExpandToggleButton.ClickEvent));
             }

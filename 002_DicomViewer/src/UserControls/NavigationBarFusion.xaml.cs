@@ -846,29 +846,27 @@ namespace DicomViewer.UserControls
                 switch (source.Name)
                 {
                     case "m2Dline":
-                        imagehost.CreateRoi(SIEROIType.SIE_ROI_DISTANCE);
                         btn2DMeasurement.Tag = "m2Dline";
                         btn2DMeasurement.ImageSource = new BitmapImage(new Uri("/Icons/Navigation/img_2Dline.png", UriKind.Relative));
                         break;
                     case "m2Dellipse":
-                        imagehost.CreateRoi(SIEROIType.SIE_ROI_ELLIPSE);
                         btn2DMeasurement.Tag = "m2Dellipse";
                         btn2DMeasurement.ImageSource = new BitmapImage(new Uri("/Icons/Navigation/img_2DEllipse.png", UriKind.Relative));
                         break;
                     case "m2DdeleteSelect":
                         imagehost.RemoveSelectedRoi();
-                        break;
+                        popupBtn2DMeasurement.IsOpen = false;
+                        return;
                     case "m2DdeleteAll":
                         imagehost.RemoveAllRoi();
-                        break;
+                        popupBtn2DMeasurement.IsOpen = false;
+                        return;
                     default:
                         return;
                 }
 
                 // Raising Click after setting the toggle runs btn2DMeasurement_Click, which
-                // repeats the action stored in Tag. After Line or Ellipse the ROI creation is
-                // called twice. The delete choices leave Tag unchanged, so the last drawing tool
-                // is started again after the delete.
+                // starts the action now stored in Tag. The delete choices return before it.
                 btn2DMeasurement.IsToggleChecked = true;
                 btn2DMeasurement.RaiseEvent(new RoutedEventArgs(ExpandToggleButton.ClickEvent));
             }

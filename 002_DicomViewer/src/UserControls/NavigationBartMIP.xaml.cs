@@ -842,29 +842,28 @@ namespace DicomViewer.UserControls
                 switch (clickButton.Name)
                 {
                     case "m2Dline":
-                        imageHost.CreateRoi(SIEROIType.SIE_ROI_TYPE_LINE);
                         btn2DMeasurement.Tag = "m2Dline";
                         btn2DMeasurement.ImageSource = new BitmapImage(new Uri("/Icons/Navigation/img_2Dline.png", UriKind.Relative));
                         break;
                     case "m2Dellipse":
-                        imageHost.CreateRoi(SIEROIType.SIE_ROI_TYPE_CIRCLE);
                         btn2DMeasurement.Tag = "m2Dellipse";
                         btn2DMeasurement.ImageSource = new BitmapImage(new Uri("/Icons/Navigation/img_2DEllipse.png", UriKind.Relative));
                         break;
                     case "m2DdeleteSelect":
                         imageHost.RemoveSelectedRoi();
-                        break;
+                        popupBtn2DMeasurement.IsOpen = false;
+                        return;
                     case "m2DdeleteAll":
                         imageHost.RemoveAllRoi();
-                        break;
+                        popupBtn2DMeasurement.IsOpen = false;
+                        return;
                     default:
                         return;
                 }
 
                 // Checking the toggle and raising ClickEvent runs btn2DMeasurement_Click. That
                 // handler acts on the Tag as it now stands, so the line and ellipse choices update
-                // the Tag before this point, while the delete choices leave the previous Tag in
-                // place.
+                // the Tag before this point. The delete choices return before it.
                 btn2DMeasurement.IsToggleChecked = true;
                 btn2DMeasurement.RaiseEvent(new RoutedEventArgs(ExpandToggleButton.ClickEvent));
             }

@@ -406,7 +406,7 @@ namespace DicomViewer.ViewModel
                 // Uses the smaller slice count, e.g. 120 CT and 90 PET slices gives 90, so both
                 // series can be indexed up to it.
                 tab.Count = dicomctFile.Count <= dicompetFile.Count ? dicomctFile.Count : dicompetFile.Count;
-                if (dicomctFile.SeriesDescription.Contains("Brain") || dicomctFile.SeriesDescription.Contains("head"))//pet 三维图像座椅判断，只对pet是这样
+                if (dicompetFile.SeriesDescription.Contains("Brain") || dicompetFile.SeriesDescription.Contains("head"))//pet 三维图像座椅判断，只对pet是这样
                 {
                     tab.IsPetBrain = true;
                 }

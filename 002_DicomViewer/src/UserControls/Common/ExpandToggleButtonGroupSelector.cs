@@ -42,7 +42,7 @@ namespace DicomViewer.UserControls.Common
         /// </summary>
         private static void AddToogleButtonToGroup(string groupName, ExpandToggleButton button)
         {
-            if (button == null)
+            if (button == null || groupName == null)
             {
                 return;
             }
@@ -68,6 +68,10 @@ namespace DicomViewer.UserControls.Common
         {
             var toggleButton = routedEventArgs.OriginalSource as ExpandToggleButton;
             ExpandToggleButtonGroupSelector.AddToogleButtonToGroup(ExpandToggleButtonGroupSelector.GetExpandGroupName(toggleButton), toggleButton);
+            if (ExpandToggleButtonGroupSelector.GetActionHandler(toggleButton) != null)
+            {
+                ExpandToggleButtonGroupSelector.ActionHandlers[toggleButton] = ExpandToggleButtonGroupSelector.GetActionHandler(toggleButton);
+            }
         }
 
         /// <summary>
@@ -82,6 +86,7 @@ namespace DicomViewer.UserControls.Common
             {
                 return;
             }
+            ExpandToggleButtonGroupSelector.ActionHandlers.Remove(toggleButton);
             if (ExpandToggleButtonGroupSelector.ToogleButtons.ContainsKey(toggleButton))
             {
                 string key = ExpandToggleButtonGroupSelector.ToogleButtons[toggleButton];
@@ -106,12 +111,17 @@ namespace DicomViewer.UserControls.Common
             }
             if (source.IsToggleChecked)
             {
-                // Other buttons are only set unchecked; no handler is called for them.
-                foreach (ExpandToggleButton current in from b in ExpandToggleButtonGroupSelector.ToggleButtonGroups[ExpandToggleButtonGroupSelector.ToogleButtons[source]]
-                                                       where !b.Equals(source)
-                                                       select b)
+                // Other buttons are only set unchecked; no handler is called for them. A button
+                // whose group name was cleared is in no group and unchecks nothing.
+                string groupName;
+                if (ExpandToggleButtonGroupSelector.ToogleButtons.TryGetValue(source, out groupName))
                 {
-                    current.IsToggleChecked = false;
+                    foreach (ExpandToggleButton current in from b in ExpandToggleButtonGroupSelector.ToggleButtonGroups[groupName]
+                                                           where !b.Equals(source)
+                                                           select b)
+                    {
+                        current.IsToggleChecked = false;
+                    }
                 }
                 ExpandToggleButtonGroupSelector.DoToggleButtonAction(source);
             }
@@ -128,8 +138,8 @@ namespace DicomViewer.UserControls.Common
 
 
         /// <summary>
-        /// Each group name change attaches Click, Loaded and Unloaded again, so repeated changes
-        /// run the handlers more than once.
+        /// A changed group name moves the button out of its old group. Click, Loaded and Unloaded
+        /// are detached before they are attached, so each runs once however often the name changes.
         /// </summary>
         private static void OnGroupNameChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
@@ -140,7 +150,16 @@ namespace DicomViewer.UserControls.Common
                 return;
             }
 
+            string oldValue = dependencyPropertyChangedEventArgs.OldValue as string;
+            if (oldValue != null && ExpandToggleButtonGroupSelector.ToggleButtonGroups.ContainsKey(oldValue))
+            {
+                ExpandToggleButtonGroupSelector.ToggleButtonGroups[oldValue].Remove(toggleButton);
+                ExpandToggleButtonGroupSelector.ToogleButtons.Remove(toggleButton);
+            }
             ExpandToggleButtonGroupSelector.AddToogleButtonToGroup(newValue, toggleButton);
+            toggleButton.Click -= new RoutedEventHandler(ExpandToggleButtonGroupSelector.ToggleButtonChecked);
+            toggleButton.Unloaded -= new RoutedEventHandler(ExpandToggleButtonGroupSelector.ToogleButtonUnloaded);
+            toggleButton.Loaded -= new RoutedEventHandler(ExpandToggleButtonGroupSelector.ToggleButtonOnLoaded);
             toggleButton.Click += new RoutedEventHandler(ExpandToggleButtonGroupSelector.ToggleButtonChecked);
             toggleButton.Unloaded += new RoutedEventHandler(ExpandToggleButtonGroupSelector.ToogleButtonUnloaded);
             toggleButton.Loaded += new RoutedEventHandler(ExpandToggleButtonGroupSelector.ToggleButtonOnLoaded);
@@ -159,7 +178,7 @@ namespace DicomViewer.UserControls.Common
 
 
         /// <summary>
-        /// A null new value is ignored, so the previous handler stays registered.
+        /// A null new value removes the previous handler from the registry.
         /// </summary>
         private static void OnActionHandlerChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
@@ -168,6 +187,10 @@ namespace DicomViewer.UserControls.Common
             if (toggleButton != null && actionHandler != null)
             {
                 ExpandToggleButtonGroupSelector.ActionHandlers[toggleButton] = actionHandler;
+            }
+            else if (toggleButton != null)
+            {
+                ExpandToggleButtonGroupSelector.ActionHandlers.Remove(toggleButton);
             }
         }
 

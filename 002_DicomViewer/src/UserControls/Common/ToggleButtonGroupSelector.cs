@@ -37,7 +37,7 @@ namespace DicomViewer.UserControls.Common
         /// </summary>
         private static void AddToogleButtonToGroup(string groupName, ToggleButton button)
         {
-            if (button == null)
+            if (button == null || groupName == null)
             {
                 return;
             }
@@ -55,18 +55,22 @@ namespace DicomViewer.UserControls.Common
 
 
         /// <summary>
-        /// Loaded re-registers a button that Unloaded removed, so buttons moved in and out of the
-        /// visual tree stay grouped.
+        /// Loaded re-registers a button and its handler that Unloaded removed, so buttons moved in
+        /// and out of the visual tree stay grouped.
         /// </summary>
         private static void ToggleButtonOnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
             ToggleButton toggleButton = routedEventArgs.OriginalSource as ToggleButton;
             ToggleButtonGroupSelector.AddToogleButtonToGroup(ToggleButtonGroupSelector.GetGroupName(toggleButton), toggleButton);
+            if (ToggleButtonGroupSelector.GetActionHandler(toggleButton) != null)
+            {
+                ToggleButtonGroupSelector.ActionHandlers[toggleButton] = ToggleButtonGroupSelector.GetActionHandler(toggleButton);
+            }
         }
 
         /// <summary>
-        /// Removes the button from both registries so a later Checked in its group does not touch
-        /// an unloaded button.
+        /// Removes the button from the registries so a later Checked in its group does not touch
+        /// an unloaded button, and the static registries do not keep it alive.
         /// </summary>
         private static void ToogleButtonUnloaded(object sender, RoutedEventArgs e)
         {
@@ -75,6 +79,7 @@ namespace DicomViewer.UserControls.Common
             {
                 return;
             }
+            ToggleButtonGroupSelector.ActionHandlers.Remove(toggleButton);
             if (ToggleButtonGroupSelector.ToogleButtons.ContainsKey(toggleButton))
             {
                 string key = ToggleButtonGroupSelector.ToogleButtons[toggleButton];
@@ -96,12 +101,16 @@ namespace DicomViewer.UserControls.Common
             if (source.IsChecked.HasValue && source.IsChecked.Value)
             {
                 // Unchecking the others raises their Unchecked events, so their Undo runs before
-                // the new button's Do.
-                foreach (ToggleButton current in from b in ToggleButtonGroupSelector.ToggleButtonGroups[ToggleButtonGroupSelector.ToogleButtons[source]]
-                                                 where !b.Equals(source)
-                                                 select b)
+                // the new button's Do. An unloaded button is in no group and unchecks nothing.
+                string groupName;
+                if (ToggleButtonGroupSelector.ToogleButtons.TryGetValue(source, out groupName))
                 {
-                    current.IsChecked = new bool?(false);
+                    foreach (ToggleButton current in from b in ToggleButtonGroupSelector.ToggleButtonGroups[groupName]
+                                                     where !b.Equals(source)
+                                                     select b)
+                    {
+                        current.IsChecked = new bool?(false);
+                    }
                 }
                 ToggleButtonGroupSelector.DoToggleButtonAction(source);
             }
@@ -134,8 +143,8 @@ namespace DicomViewer.UserControls.Common
         }
 
         /// <summary>
-        /// Handlers are attached every time the group name changes, so a second change adds them
-        /// again and each event then runs once per attachment.
+        /// A changed group name moves the button out of its old group. Handlers are detached
+        /// before they are attached, so each event runs once however often the name changes.
         /// </summary>
         private static void OnGroupNameChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
@@ -146,7 +155,17 @@ namespace DicomViewer.UserControls.Common
                 return;
             }
 
+            string oldValue = dependencyPropertyChangedEventArgs.OldValue as string;
+            if (oldValue != null && ToggleButtonGroupSelector.ToggleButtonGroups.ContainsKey(oldValue))
+            {
+                ToggleButtonGroupSelector.ToggleButtonGroups[oldValue].Remove(toggleButton);
+                ToggleButtonGroupSelector.ToogleButtons.Remove(toggleButton);
+            }
             ToggleButtonGroupSelector.AddToogleButtonToGroup(newValue, toggleButton);
+            toggleButton.Checked -= new RoutedEventHandler(ToggleButtonGroupSelector.ToggleButtonChecked);
+            toggleButton.Unchecked -= new RoutedEventHandler(ToggleButtonGroupSelector.ToggleButtonUnchecked);
+            toggleButton.Unloaded -= new RoutedEventHandler(ToggleButtonGroupSelector.ToogleButtonUnloaded);
+            toggleButton.Loaded -= new RoutedEventHandler(ToggleButtonGroupSelector.ToggleButtonOnLoaded);
             toggleButton.Checked += new RoutedEventHandler(ToggleButtonGroupSelector.ToggleButtonChecked);
             toggleButton.Unchecked += new RoutedEventHandler(ToggleButtonGroupSelector.ToggleButtonUnchecked);
             toggleButton.Unloaded += new RoutedEventHandler(ToggleButtonGroupSelector.ToogleButtonUnloaded);
@@ -163,7 +182,7 @@ namespace DicomViewer.UserControls.Common
         }
 
         /// <summary>
-        /// Setting the handler back to null leaves the old handler in the registry.
+        /// Setting the handler back to null removes the old handler from the registry.
         /// </summary>
         private static void OnActionHandlerChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
@@ -172,6 +191,10 @@ namespace DicomViewer.UserControls.Common
             if (toggleButton != null && actionHandler != null)
             {
                 ToggleButtonGroupSelector.ActionHandlers[toggleButton] = actionHandler;
+            }
+            else if (toggleButton != null)
+            {
+                ToggleButtonGroupSelector.ActionHandlers.Remove(toggleButton);
             }
         }
 

@@ -15,15 +15,14 @@ namespace DicomViewer.UserControls.Common
 
         static TreeViewItemWithCheck()
         {
-            // The default style key is overridden on TreeViewItem itself, not on this subclass,
-            // which affects every TreeViewItem.
+            // The subclass takes TreeViewItem's default style.
             var metadata = new FrameworkPropertyMetadata(typeof(TreeViewItem));
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(TreeViewItem), metadata);
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(TreeViewItemWithCheck), metadata);
         }
 
         private static void OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            d.SetValue(e.Property, e.NewValue);
+            d.SetCurrentValue(e.Property, e.NewValue);
         }
 
         public bool IsChecked
