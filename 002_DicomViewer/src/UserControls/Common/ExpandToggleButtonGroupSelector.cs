@@ -68,9 +68,10 @@ namespace DicomViewer.UserControls.Common
         {
             var toggleButton = routedEventArgs.OriginalSource as ExpandToggleButton;
             ExpandToggleButtonGroupSelector.AddToogleButtonToGroup(ExpandToggleButtonGroupSelector.GetExpandGroupName(toggleButton), toggleButton);
-            if (ExpandToggleButtonGroupSelector.GetActionHandler(toggleButton) != null)
+            IActionHandler actionHandler = ExpandToggleButtonGroupSelector.GetActionHandler(toggleButton);
+            if (actionHandler != null)
             {
-                ExpandToggleButtonGroupSelector.ActionHandlers[toggleButton] = ExpandToggleButtonGroupSelector.GetActionHandler(toggleButton);
+                ExpandToggleButtonGroupSelector.ActionHandlers[toggleButton] = actionHandler;
             }
         }
 

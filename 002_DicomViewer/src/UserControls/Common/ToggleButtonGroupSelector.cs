@@ -62,9 +62,10 @@ namespace DicomViewer.UserControls.Common
         {
             ToggleButton toggleButton = routedEventArgs.OriginalSource as ToggleButton;
             ToggleButtonGroupSelector.AddToogleButtonToGroup(ToggleButtonGroupSelector.GetGroupName(toggleButton), toggleButton);
-            if (ToggleButtonGroupSelector.GetActionHandler(toggleButton) != null)
+            IActionHandler actionHandler = ToggleButtonGroupSelector.GetActionHandler(toggleButton);
+            if (actionHandler != null)
             {
-                ToggleButtonGroupSelector.ActionHandlers[toggleButton] = ToggleButtonGroupSelector.GetActionHandler(toggleButton);
+                ToggleButtonGroupSelector.ActionHandlers[toggleButton] = actionHandler;
             }
         }
 
