@@ -161,7 +161,7 @@ namespace DicomViewer.UserControls
             // The lookup table is 768 bytes: three 256-entry channel blocks, red at 0..255, green
             // at 256..511, blue at 512..767. A channel missing from item.Settings leaves its block
             // at zero.
-            byte[] abt = new byte[768];
+            byte[] colors = new byte[768];
             int start = 0;
             foreach (var setting in item.Settings)
             {
@@ -173,7 +173,7 @@ namespace DicomViewer.UserControls
                         // Each Mapping entry is cast to byte, so values above 255 wrap rather than
                         // clamp (for example, 256 becomes 0). Mapping must hold at least 256
                         // entries or this throws.
-                        abt[start] = (byte)setting.Mapping[index];
+                        colors[start] = (byte)setting.Mapping[index];
                         start++;
                     }
                 }
@@ -182,7 +182,7 @@ namespace DicomViewer.UserControls
                     start = 256;
                     for (int index = 0; index < 256; index++)
                     {
-                        abt[start] = (byte)setting.Mapping[index];
+                        colors[start] = (byte)setting.Mapping[index];
                         start++;
                     }
                 }
@@ -191,19 +191,18 @@ namespace DicomViewer.UserControls
                     start = 512;
                     for (int index = 0; index < 256; index++)
                     {
-                        abt[start] = (byte)setting.Mapping[index];
+                        colors[start] = (byte)setting.Mapping[index];
                         start++;
                     }
                 }
             }
-            imageHost.SetLookupTable2(abt);
+            imageHost.SetLookupTable2(colors);
         }
 
         //获取当前图像对象
         private ImageHost.ImageHost GetCurrentImageHost()
         {
             ImageHost.ImageHost imageHost = null;
-            object ii = this.DataContext;
             MainViewModel mainViewModel = this.DataContext as MainViewModel;
             // Returns null when there is no MainViewModel, no tabs, or no selected tab. Callers
             // treat null as "nothing to act on".
@@ -294,7 +293,7 @@ namespace DicomViewer.UserControls
                             return;
                     }
                     btnLayout.ImageSource = new BitmapImage(new Uri(path, UriKind.Relative));
-                    imageHost.SetLayout((SIELayout)layout);
+                    imageHost.SetLayout(layout);
                 }
             }
             this.popupBtnLayout.IsOpen = false;
@@ -304,7 +303,6 @@ namespace DicomViewer.UserControls
         {
             // A custom layout pick only toggles the popup. Both selected values are ignored.
             this.popupBtnLayout.IsOpen = !this.popupBtnLayout.IsOpen;
-            return;
         }
 
         #endregion
@@ -436,11 +434,9 @@ namespace DicomViewer.UserControls
             Button button = e.Source as Button;
             if (button != null)
             {
-                // These initial values are always overwritten or left unused. Every handled case
-                // assigns its own key.
-                string key = "CT Brain [80/40]";
-                int ww = 1;
-                int wl = 2;
+                string key;
+                int ww;
+                int wl;
                 switch (button.Name)
                 {
                     case "ww_Default":
@@ -515,7 +511,6 @@ namespace DicomViewer.UserControls
             ImageHost.ImageHost imageHost = GetCurrentImageHost();
             if (imageHost == null)
                 return;
-            int currIndex = imageHost.GetSilceIndex();
             MainViewModel mainViewModel = this.DataContext as MainViewModel;
             if (mainViewModel.TabItems == null || mainViewModel.TabItems.Count <= 0)
                 return;
@@ -525,11 +520,7 @@ namespace DicomViewer.UserControls
             if (tabItem == null)
                 return;
 
-            // pageCount and fileName are computed but unused. Only the first file path is sent.
-            // FilePaths[0] throws if the tab has no files.
-            int pageCount = tabItem.FilePaths.Count;
-            string fileName = System.IO.Path.GetFileNameWithoutExtension(tabItem.FilePaths[0]);
-
+            // Only the first file path is sent. FilePaths[0] throws if the tab has no files.
             MessageManager.SendMsg<string>(tabItem.FilePaths[0], "ShowDicomTags");
         }
         #endregion
@@ -1060,7 +1051,6 @@ namespace DicomViewer.UserControls
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
             ImageHost.ImageHost imageHost = null;
-            int count = 1;
             MainViewModel mainViewModel = this.DataContext as MainViewModel;
             if (mainViewModel.TabItems == null || mainViewModel.TabItems.Count <= 0)
                 return;
@@ -1072,8 +1062,7 @@ namespace DicomViewer.UserControls
             imageHost = tabItem.ImageHost;
             // The movie range runs from 1 to the tab's Count with a step of 1. The host is not
             // null-checked before use.
-            count = tabItem.Count;
-            imageHost.MovieRange(1, count, 1);
+            imageHost.MovieRange(1, tabItem.Count, 1);
             imageHost.MoviePlay();
         }
 
@@ -1172,13 +1161,13 @@ namespace DicomViewer.UserControls
                     imageHost.SetPixelWWWLUnit((SIEPixelWWWLUnit)item.Value);
 
                     double min = 0, max = 0, value = 0;
-                    // Unit value 3, or a first selection with no previous unit, resets the slider
+                    // SUV, or a first selection with no previous unit, resets the slider
                     // to fixed defaults instead of converting the old range. For example, a brain
                     // study gets max 30 and value 20, other studies max 30 and value 10, both with
                     // min 0.
-                    if(item.Value == 3 || previousItem == null)
+                    if(item.Value == (int)SIEPixelWWWLUnit.SIE_PIXEL_WWWL_UNIT_SUV || previousItem == null)
                     {
-                        max = tabItem.IsPetBrain ? 30 : 30;
+                        max = 30;
                         value = tabItem.IsPetBrain ? 20 : 10;
                     }
                     else
@@ -1232,7 +1221,7 @@ namespace DicomViewer.UserControls
                 return;
             // This builds the same 768-byte red/green/blue layout as Clut_OnSelectionChanged. Keep
             // the two in step if the table format changes.
-            byte[] abt = new byte[768];
+            byte[] colors = new byte[768];
             int start = 0;
             foreach (var setting in item.Settings)
             {
@@ -1241,7 +1230,7 @@ namespace DicomViewer.UserControls
                     start = 0;
                     for (int index = 0; index < 256; index++)
                     {
-                        abt[start] = (byte)setting.Mapping[index];
+                        colors[start] = (byte)setting.Mapping[index];
                         start++;
                     }
                 }
@@ -1250,7 +1239,7 @@ namespace DicomViewer.UserControls
                     start = 256;
                     for (int index = 0; index < 256; index++)
                     {
-                        abt[start] = (byte)setting.Mapping[index];
+                        colors[start] = (byte)setting.Mapping[index];
                         start++;
                     }
                 }
@@ -1259,12 +1248,12 @@ namespace DicomViewer.UserControls
                     start = 512;
                     for (int index = 0; index < 256; index++)
                     {
-                        abt[start] = (byte)setting.Mapping[index];
+                        colors[start] = (byte)setting.Mapping[index];
                         start++;
                     }
                 }
             }
-            imageHost.SetLookupTable2(abt);
+            imageHost.SetLookupTable2(colors);
         }
 
         #endregion

@@ -110,8 +110,6 @@ namespace DicomViewer.UserControls
                     {
                         currentHost.SetPixelWWWLUnit(SIEPixelWWWLUnit.SIE_PIXEL_WWWL_UNIT_MM);
                     }
-
-                    currentHost = selected.ImageHost;
                 }
             }
 
@@ -345,11 +343,11 @@ namespace DicomViewer.UserControls
 
             if (btnPosition.IsToggleChecked)
             {
-            // Turning a group1 tool off always goes back to paging, the default left-button tool.
-            imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_SELECT_CROSS_POINT);
-        }
+                imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_SELECT_CROSS_POINT);
+            }
             else
             {
+                // Turning a group1 tool off always goes back to paging, the default left-button tool.
                 imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_PAGING);
             }
         }
@@ -383,8 +381,8 @@ namespace DicomViewer.UserControls
 
             if (btnTranslation.IsToggleChecked)
             {
-            imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_TRANSLATE);
-        }
+                imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_TRANSLATE);
+            }
             else
             {
                 imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_PAGING);
@@ -405,8 +403,8 @@ namespace DicomViewer.UserControls
 
             if (btnZoom.IsToggleChecked)
             {
-            imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_ZOOM);
-        }
+                imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_ZOOM);
+            }
             else
             {
                 imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_PAGING);
@@ -427,8 +425,8 @@ namespace DicomViewer.UserControls
 
             if (btnWW.IsToggleChecked)
             {
-            imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_WINDOW_LEVEL);
-        }
+                imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_WINDOW_LEVEL);
+            }
             else
             {
                 imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_PAGING);
@@ -451,11 +449,9 @@ namespace DicomViewer.UserControls
             var button = e.Source as Button;
             if (button != null)
             {
-                // The starting key and the ww/wl values are always overwritten or left unused,
-                // because every path either sets a key or returns.
-                var key = "CT Brain [80/40]";
+                string key;
 
-                int ww = 1, wl = 2;
+                int ww, wl;
 
                 switch (button.Name)
                 {
@@ -488,15 +484,15 @@ namespace DicomViewer.UserControls
                 {
                     if (key == "custom")
                     {
-                        CustomWWWL cwwd = new CustomWWWL();
+                        CustomWWWL customWWWL = new CustomWWWL();
 
-                        if (cwwd.ShowDialog() == true)
+                        if (customWWWL.ShowDialog() == true)
                         {
                             // Convert.ToInt32 throws on empty or non-numeric text, and the message
                             // box below shows it. The values then stay unapplied.
-                            ww = Convert.ToInt32(cwwd.txtWW.Text);
+                            ww = Convert.ToInt32(customWWWL.txtWW.Text);
 
-                            wl = Convert.ToInt32(cwwd.txtWl.Text);
+                            wl = Convert.ToInt32(customWWWL.txtWl.Text);
 
                             imagehost.SetWwwl(ww, wl);
                         }
@@ -707,10 +703,10 @@ namespace DicomViewer.UserControls
 
             if (btnPageTurn.IsToggleChecked)
             {
-            // Both branches choose paging. Unchecking is handled by
-            // btnExpandToggleButton_ToggleButtonCheckedChanged, which checks this button again
-            // when no other group1 tool is on.
-            imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_PAGING);
+                // Both branches choose paging. Unchecking is handled by
+                // btnExpandToggleButton_ToggleButtonCheckedChanged, which checks this button again
+                // when no other group1 tool is on.
+                imagehost.SetFusionViewMouseAction(SIEMouseButton.SIE_MOUSE_BUTTON_LEFT, SIEFusionMouseAction.SIE_FUSION_MOUSE_ACTION_PAGING);
             }
             else
             {
@@ -960,7 +956,7 @@ namespace DicomViewer.UserControls
             }
 
             var source = e.Source as CheckBox;
-            int sta = 0;
+            int thickness = 0;
             if (source != null)
             {
                 if (source.IsChecked == false)
@@ -985,7 +981,7 @@ namespace DicomViewer.UserControls
                         case "mip_5":
                             if (source.IsChecked == true)
                             {
-                                sta = 5;
+                                thickness = 5;
                                 mip_10.IsChecked = false;
                                 mip_15.IsChecked = false;
                                 mip_20.IsChecked = false;
@@ -996,7 +992,7 @@ namespace DicomViewer.UserControls
                         case "mip_10":
                             if (source.IsChecked == true)
                             {
-                                sta = 10;
+                                thickness = 10;
                                 mip_5.IsChecked = false;
                                 mip_15.IsChecked = false;
                                 mip_20.IsChecked = false;
@@ -1007,7 +1003,7 @@ namespace DicomViewer.UserControls
                         case "mip_15":
                             if (source.IsChecked == true)
                             {
-                                sta = 15;
+                                thickness = 15;
                                 mip_5.IsChecked = false;
                                 mip_10.IsChecked = false;
                                 mip_20.IsChecked = false;
@@ -1018,7 +1014,7 @@ namespace DicomViewer.UserControls
                         case "mip_20":
                             if (source.IsChecked == true)
                             {
-                                sta = 20;
+                                thickness = 20;
                                 mip_5.IsChecked = false;
                                 mip_10.IsChecked = false;
                                 mip_15.IsChecked = false;
@@ -1031,7 +1027,7 @@ namespace DicomViewer.UserControls
                             {
                                 // If the text does not parse, TryParse gives 0, which sends
                                 // thickness 0 while the Custom box stays ticked.
-                                int.TryParse(txtMip.Text, out sta);
+                                int.TryParse(txtMip.Text, out thickness);
                                 mip_5.IsChecked = false;
                                 mip_10.IsChecked = false;
                                 mip_15.IsChecked = false;
@@ -1042,7 +1038,7 @@ namespace DicomViewer.UserControls
                         default:
                             return;
                     }
-                    imagehost.SetSlabThickness(sta);
+                    imagehost.SetSlabThickness(thickness);
                     imagehost.SetSlabStatisticMode(1);
                 }
             }
@@ -1059,15 +1055,15 @@ namespace DicomViewer.UserControls
                     return;
                 }
 
-                int sta = 0;
-                int.TryParse(txtMip.Text, out sta);
+                int thickness = 0;
+                int.TryParse(txtMip.Text, out thickness);
                 mip_5.IsChecked = false;
                 mip_10.IsChecked = false;
                 mip_15.IsChecked = false;
                 mip_20.IsChecked = false;
                 mip_custom.IsChecked = true;
                 btnMip.IsToggleChecked = true;
-                imagehost.SetSlabThickness(sta);
+                imagehost.SetSlabThickness(thickness);
                 imagehost.SetSlabStatisticMode(1);
                 popupBtnMip.IsOpen = false;
             }
@@ -1085,15 +1081,15 @@ namespace DicomViewer.UserControls
                 return;
             }
 
-            int sta = 0;
-            int.TryParse(txtMip.Text, out sta);
+            int thickness = 0;
+            int.TryParse(txtMip.Text, out thickness);
             mip_5.IsChecked = false;
             mip_10.IsChecked = false;
             mip_15.IsChecked = false;
             mip_20.IsChecked = false;
             mip_custom.IsChecked = true;
             btnMip.IsToggleChecked = true;
-            imagehost.SetSlabThickness(sta);
+            imagehost.SetSlabThickness(thickness);
             imagehost.SetSlabStatisticMode(1);
             popupBtnMip.IsOpen = false;
         }
@@ -1114,7 +1110,6 @@ namespace DicomViewer.UserControls
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
             ImageHost.ImageHost imagehost = null;
-            int count = 1;
 
             var vm = this.DataContext as MainViewModel;
             // vm is not null-checked here, unlike in GetCurrentImageHost.
@@ -1130,11 +1125,9 @@ namespace DicomViewer.UserControls
             }
 
             imagehost = selected.ImageHost;
-            count = selected.Count;
-
             // Plays frames 1 through the tab's Count, in steps of 1. With Count 40, frames 1..40
             // are played.
-            imagehost.MovieRange(1, count, 1);
+            imagehost.MovieRange(1, selected.Count, 1);
 
             imagehost.MoviePlay();
         }
@@ -1239,9 +1232,7 @@ namespace DicomViewer.UserControls
                 return;
             }
 
-            // The slice index is read but the tags shown are always from the first file of each
-            // series.
-            var siesliceIndex = imagehost.GetSilceIndex();
+            // The tags shown are always from the first file of each series.
 
             var vm = this.DataContext as MainViewModel;
             if (vm.TabItems == null || vm.TabItems.Count <= 0)
@@ -1257,11 +1248,7 @@ namespace DicomViewer.UserControls
 
             // Only the first CT file and the first PET file are sent to the tag viewer, one after
             // the other. An empty FilePaths or PetFilePaths list throws at index 0.
-            var c = selected.FilePaths.Count;
-            var s = Path.GetFileNameWithoutExtension(selected.FilePaths[0]);
             MessageManager.SendMsg<string>(selected.FilePaths[0], "ShowDicomTags");
-
-            var p2 = Path.GetFileNameWithoutExtension(selected.PetFilePaths[0]);
             MessageManager.SendMsg<string>(selected.PetFilePaths[0], "ShowDicomTags");
         }
 
@@ -1308,9 +1295,8 @@ namespace DicomViewer.UserControls
                     // converts the old slider Min/Max into the new unit instead.
                     if (newValue.Value == (int)SIEPixelWWWLUnit.SIE_PIXEL_WWWL_UNIT_MM || oldValue == null)
                     {
-                        // Both branches of the conditional give 30, so IsPetBrain changes only the
-                        // default value, not the maximum.
-                        maxDoseRange = selected.IsPetBrain ? 30 : 30;
+                        // IsPetBrain changes only the default value, not the maximum.
+                        maxDoseRange = 30;
                         defaultDoseRange = selected.IsPetBrain ? 20 : 10;
                     }
                     else

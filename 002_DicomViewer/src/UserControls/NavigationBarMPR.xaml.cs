@@ -28,11 +28,6 @@ namespace DicomViewer.UserControls
     public partial class NavigationBarMPR
     {
         public bool FirstLoaded;
-        /// <summary>
-        /// 0 MR 
-        /// 1 CT 
-        /// 2 PT 
-        /// </summary>
         public Modality Modality;
 
         public NavigationBarMPR()
@@ -88,12 +83,11 @@ namespace DicomViewer.UserControls
                 if (this.Modality == Modality.PT)
                 {
                     // The initial PET dose range runs from 0 to the slider's current value.
-                    var vm = new DoseRange
+                    UpdateDoseRange(new DoseRange
                     {
                         Min = 0,
                         Max = ColorSilder.Value,
-                    };
-                    UpdateDoseRange(vm);
+                    });
 
                     //初始化Dose更多
                     this.InitPetDostCombox();
@@ -125,7 +119,6 @@ namespace DicomViewer.UserControls
                     imageHost.GetPixelWWWLUnit(ref u);
                     if (unit != null && imageHost != null)
                         imageHost.SetPixelWWWLUnit(SIEPixelWWWLUnit.SIE_PIXEL_WWWL_UNIT_SUV);
-                    imageHost = tabItemWithClose.ImageHost;
                 }
             }
 
@@ -472,9 +465,9 @@ namespace DicomViewer.UserControls
             var clickButton = e.Source as Button;
             if (clickButton != null)
             {
-                string key = "CT Brain [80/40]";
-                int ww = 0;
-                int wl = 0;
+                string key;
+                int ww;
+                int wl;
                 switch (clickButton.Name)
                 {
                     case "ww_Default":
@@ -511,8 +504,8 @@ namespace DicomViewer.UserControls
                     if (key == "custom")
                     {
                         var customWwwl = new CustomWWWL();
-                        var mb = customWwwl.ShowDialog();
-                        if (mb == true)
+                        var success = customWwwl.ShowDialog();
+                        if (success == true)
                         {
                             // Non-numeric dialog text throws a FormatException here, which the
                             // catch below reports.
@@ -959,7 +952,7 @@ namespace DicomViewer.UserControls
             }
 
             var clickButton = e.Source as CheckBox;
-            int thickess = 0;
+            int thickness = 0;
             if (clickButton != null)
             {
                 // Unchecking a box resets the slab only if no thickness box stays checked.
@@ -986,7 +979,7 @@ namespace DicomViewer.UserControls
                         case "mip_5":
                             if (clickButton.IsChecked == true)
                             {
-                                thickess = 5;
+                                thickness = 5;
                                 this.mip_10.IsChecked = false;
                                 this.mip_15.IsChecked = false;
                                 this.mip_20.IsChecked = false;
@@ -997,7 +990,7 @@ namespace DicomViewer.UserControls
                         case "mip_10":
                             if (clickButton.IsChecked == true)
                             {
-                                thickess = 10;
+                                thickness = 10;
                                 this.mip_5.IsChecked = false;
                                 this.mip_15.IsChecked = false;
                                 this.mip_20.IsChecked = false;
@@ -1008,7 +1001,7 @@ namespace DicomViewer.UserControls
                         case "mip_15":
                             if (clickButton.IsChecked == true)
                             {
-                                thickess = 15;
+                                thickness = 15;
                                 this.mip_5.IsChecked = false;
                                 this.mip_10.IsChecked = false;
                                 this.mip_20.IsChecked = false;
@@ -1019,7 +1012,7 @@ namespace DicomViewer.UserControls
                         case "mip_20":
                             if (clickButton.IsChecked == true)
                             {
-                                thickess = 20;
+                                thickness = 20;
                                 this.mip_5.IsChecked = false;
                                 this.mip_10.IsChecked = false;
                                 this.mip_15.IsChecked = false;
@@ -1032,7 +1025,7 @@ namespace DicomViewer.UserControls
                             {
                                 // If the text does not parse, thickness becomes 0, which is the
                                 // same slab thickness used when MIP is switched off.
-                                int.TryParse(this.txtMip.Text, out thickess);
+                                int.TryParse(this.txtMip.Text, out thickness);
                                 this.mip_5.IsChecked = false;
                                 this.mip_10.IsChecked = false;
                                 this.mip_15.IsChecked = false;
@@ -1044,7 +1037,7 @@ namespace DicomViewer.UserControls
                             return;
                     }
 
-                    imageHost.SetSlabThickness(thickess);
+                    imageHost.SetSlabThickness(thickness);
                     imageHost.SetSlabStatisticMode(1);
                 }
             }
@@ -1061,8 +1054,8 @@ namespace DicomViewer.UserControls
                     return;
                 }
 
-                int thickess = 0;
-                int.TryParse(this.txtMip.Text, out thickess);
+                int thickness = 0;
+                int.TryParse(this.txtMip.Text, out thickness);
                 this.mip_5.IsChecked = false;
                 this.mip_10.IsChecked = false;
                 this.mip_15.IsChecked = false;
@@ -1072,7 +1065,7 @@ namespace DicomViewer.UserControls
 
                 // Enter and focus loss both apply the typed value and mark the custom box as the
                 // active choice.
-                imageHost.SetSlabThickness(thickess);
+                imageHost.SetSlabThickness(thickness);
                 imageHost.SetSlabStatisticMode(1);
                 this.popupBtnMip.IsOpen = false;
             }
@@ -1086,8 +1079,8 @@ namespace DicomViewer.UserControls
                 return;
             }
 
-            int thickess = 0;
-            int.TryParse(this.txtMip.Text, out thickess);
+            int thickness = 0;
+            int.TryParse(this.txtMip.Text, out thickness);
             this.mip_5.IsChecked = false;
             this.mip_10.IsChecked = false;
             this.mip_15.IsChecked = false;
@@ -1095,7 +1088,7 @@ namespace DicomViewer.UserControls
             this.mip_custom.IsChecked = true;
             this.btnMip.IsToggleChecked = true;
 
-            imageHost.SetSlabThickness(thickess);
+            imageHost.SetSlabThickness(thickness);
             imageHost.SetSlabStatisticMode(1);
             this.popupBtnMip.IsOpen = false;
         }
@@ -1116,7 +1109,6 @@ namespace DicomViewer.UserControls
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
             ImageHost.ImageHost imageHost = null;
-            int count = 1;
             var mvm = this.DataContext as MainViewModel;
             if (mvm.TabItems == null || mvm.TabItems.Count <= 0)
             {
@@ -1126,9 +1118,8 @@ namespace DicomViewer.UserControls
             var tabItemWithClose = mvm.TabItems.FirstOrDefault(x => x.IsSelected);
             if(tabItemWithClose == null) return;
             imageHost = tabItemWithClose.ImageHost;
-            count = tabItemWithClose.Count;
             // Playback runs frames 1 to the tab's Count in steps of 1.
-            imageHost.MovieRange(1, count, 1);
+            imageHost.MovieRange(1, tabItemWithClose.Count, 1);
             imageHost.MoviePlay();
         }
 
@@ -1216,7 +1207,6 @@ namespace DicomViewer.UserControls
                 return;
             }
 
-            var sliceIndex = imageHost.GetSilceIndex();
             var mvm = this.DataContext as MainViewModel;
             if (mvm.TabItems == null || mvm.TabItems.Count <= 0)
             {
@@ -1226,9 +1216,7 @@ namespace DicomViewer.UserControls
             var tabItemWithClose = mvm.TabItems.FirstOrDefault(x => x.IsSelected);
 
             if (tabItemWithClose == null) return;
-            var fileCount = tabItemWithClose.FilePaths.Count;
             // Uses the first file of the series. FilePaths must not be empty.
-            var firstFileName = Path.GetFileNameWithoutExtension(tabItemWithClose.FilePaths[0]);
             MessageManager.SendMsg(tabItemWithClose.FilePaths[0], "ShowDicomTags");
         }
 
@@ -1282,7 +1270,7 @@ namespace DicomViewer.UserControls
                 if (item.Value == (int)SIEPixelWWWLUnit.SIE_PIXEL_WWWL_UNIT_SUV || oldItem == null)
                 {
                     //SUV 或首次设置时使用默认值（脑是20 体是10）
-                    max = tabItemWithClose.IsPetBrain ? 30 : 30;
+                    max = 30;
                     dotSilderValue = tabItemWithClose.IsPetBrain ? 20 : 10;
                 }
                 else
@@ -1332,12 +1320,11 @@ namespace DicomViewer.UserControls
         {
             // The dose range uses the slider's fixed minimum as its lower bound and the dragged
             // value as its upper bound, not the slider maximum.
-            var vm = new DoseRange
+            UpdateDoseRange(new DoseRange
             {
                 Min = ColorSilder.Min,
                 Max = value,
-            };
-            UpdateDoseRange(vm);
+            });
         }
 
         #endregion
@@ -1371,37 +1358,37 @@ namespace DicomViewer.UserControls
             // at 512. Channels not listed stay zero.
             byte[] colors = new byte[768];
 
-            int bm_R = 0;
+            int i = 0;
 
             foreach (ColorMapping colorMapping in item.Settings)
             {
                 if (colorMapping.Color == Color.Red)
                 {
-                    bm_R = 0;
+                    i = 0;
                     for (int j = 0; j < 256; j++)
                     {
-                        colors[bm_R] = (byte)colorMapping.Mapping[j];//Color  0-255
-                        bm_R++;
+                        colors[i] = (byte)colorMapping.Mapping[j];//Color  0-255
+                        i++;
                     }
                 }
 
                 if (colorMapping.Color == Color.Green)
                 {
-                    bm_R = 256;
+                    i = 256;
                     for (int j = 0; j < 256; j++)
                     {
-                        colors[bm_R] = (byte)colorMapping.Mapping[j];//Color  0-255
-                        bm_R++;
+                        colors[i] = (byte)colorMapping.Mapping[j];//Color  0-255
+                        i++;
                     }
                 }
 
                 if (colorMapping.Color == Color.Blue)
                 {
-                    bm_R = 512;
+                    i = 512;
                     for (int j = 0; j < 256; j++)
                     {
-                        colors[bm_R] = (byte)colorMapping.Mapping[j];//Color  0-255
-                        bm_R++;
+                        colors[i] = (byte)colorMapping.Mapping[j];//Color  0-255
+                        i++;
                     }
                 }
             }
@@ -1410,7 +1397,7 @@ namespace DicomViewer.UserControls
 
         #endregion
 
-        #region 鼠标右键切换到页面7333
+        #region 鼠标右键切换到页面
 
         /// <summary>
         /// Fires whenever a group1 toggle changes. Only when the last checked group1 button is
