@@ -26,7 +26,6 @@ using Dicom.Imaging;
 using System.Windows.Shell;
 using System.ComponentModel;
 using DicomViewer.Data.Update;
-using System.Diagnostics;
 using CommonServiceLocator;
 
 namespace DicomViewer

@@ -204,9 +204,9 @@ namespace DicomViewer.ImageHost
             ImageViewerWrapper.ResetView(viewHandle);
         }
 
-        public void Rotate(int angel)
+        public void Rotate(int angle)
         {
-            ImageViewerWrapper.Rotate(viewHandle, angel);
+            ImageViewerWrapper.Rotate(viewHandle, angle);
         }
 
         public void ShowRuler(bool show)
@@ -368,9 +368,9 @@ namespace DicomViewer.ImageHost
         /// <summary>
         /// The converted range is written into outputMin and outputMax.
         /// </summary>
-        public void ConvertPETDoseRangeByUnit(SIEPixelWWWLUnit intputUnit,double intputMin,double intputMax, SIEPixelWWWLUnit outputUnit, ref double outputMin, ref double outputMax)
+        public void ConvertPETDoseRangeByUnit(SIEPixelWWWLUnit inputUnit,double inputMin,double inputMax, SIEPixelWWWLUnit outputUnit, ref double outputMin, ref double outputMax)
         {
-            ImageViewerWrapper.ConvertPETDoseRangeByUnit(viewHandle, intputUnit, intputMin, intputMax, outputUnit, ref outputMin, ref outputMax);
+            ImageViewerWrapper.ConvertPETDoseRangeByUnit(viewHandle, inputUnit, inputMin, inputMax, outputUnit, ref outputMin, ref outputMax);
         }
 
         public void GetPixelWWWLUnit(ref SIEPixelWWWLUnit unit)

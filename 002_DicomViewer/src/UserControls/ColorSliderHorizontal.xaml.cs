@@ -186,27 +186,27 @@ namespace DicomViewer.UserControls
             var source = e.Source as Button;
             if (source != null)
             {
-                double num = 0;
+                double max = 0;
                 switch (source.Name)
                 {
                     case "value5":
                         {
-                            num = 5;
+                            max = 5;
                             break;
                         }
                     case "value10":
                         {
-                            num = 10;
+                            max = 10;
                             break;
                         }
                     case "value20":
                         {
-                            num = 20;
+                            max = 20;
                             break;
                         }
                     case "value40":
                         {
-                            num = 40;
+                            max = 40;
                             break;
                         }
                     // Clicks from anything other than the four preset buttons bubble up here too
@@ -215,20 +215,20 @@ namespace DicomViewer.UserControls
                         return;
                 }
 
-                // num.ToString() is used here instead of FormatValue, which gives the same text
+                // max.ToString() is used here instead of FormatValue, which gives the same text
                 // for these whole numbers.
-                btnMaxTb.Content = num.ToString();
+                btnMaxTb.Content = max.ToString();
                 // Both branches set Max; when the new maximum is at or below the current value,
                 // Value is also pulled down to it so the slider thumb stays in range (e.g. Value
                 // 30, choose 20 → Max 20, Value 20).
-                if (num > Value)
+                if (max > Value)
                 {
-                    this.Max = num;
+                    this.Max = max;
                 }
                 else
                 {
-                    this.Max = num;
-                    this.Value = num;
+                    this.Max = max;
+                    this.Value = max;
                 }
                 popMaxValue.IsOpen = false;
             }

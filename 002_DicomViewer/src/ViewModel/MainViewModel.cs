@@ -158,22 +158,22 @@ namespace DicomViewer.ViewModel
         {
             if (SelectLanguage == "zh-CN")
             {
-                var str = new ResourceDictionary()
+                var dictionary = new ResourceDictionary()
                 {
                     Source = new Uri("/Resources/Langs/zh-CN.xaml", UriKind.RelativeOrAbsolute)
                 };
                 // Replaces slot 0 of the application's merged dictionaries, so the language
                 // dictionary must always be the first merged dictionary; an empty list here
                 // throws.
-                Application.Current.Resources.MergedDictionaries[0] = str;
+                Application.Current.Resources.MergedDictionaries[0] = dictionary;
             }
             else if (SelectLanguage == "en-US")
             {
-                var str = new ResourceDictionary()
+                var dictionary = new ResourceDictionary()
                 {
                     Source = new Uri("/Resources/Langs/en-US.xaml", UriKind.RelativeOrAbsolute)
                 };
-                Application.Current.Resources.MergedDictionaries[0] = str;
+                Application.Current.Resources.MergedDictionaries[0] = dictionary;
             }
             // Assigning the property to itself raises PropertyChanged, which makes menu bindings
             // re-read their text in the new language.
