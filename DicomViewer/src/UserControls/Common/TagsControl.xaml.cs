@@ -212,25 +212,25 @@ namespace DicomViewer.UserControls.Common
         {
             // currentInstanceNumberIndex is 1-based, hence the minus one.
             var currentInstanceNumber = InstanceNumberList[currentInstanceNumberIndex - 1];
-            var temp1 = DicomList.Where(x => x.InstanceNumber < currentInstanceNumber).OrderByDescending(x => x.InstanceNumber).FirstOrDefault();
+            var previous = DicomList.Where(x => x.InstanceNumber < currentInstanceNumber).OrderByDescending(x => x.InstanceNumber).FirstOrDefault();
             // At the first file the search wraps to the highest instance number.
-            if (temp1 == null)
+            if (previous == null)
             {
-                temp1 = DicomList.Where(x => x.InstanceNumber > currentInstanceNumber).OrderByDescending(x => x.InstanceNumber).FirstOrDefault();
+                previous = DicomList.Where(x => x.InstanceNumber > currentInstanceNumber).OrderByDescending(x => x.InstanceNumber).FirstOrDefault();
             }
-            LoadDicomTags(temp1);
+            LoadDicomTags(previous);
         }
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
             var currentInstanceNumber = InstanceNumberList[currentInstanceNumberIndex - 1];
-            var temp1 = DicomList.Where(x => x.InstanceNumber > currentInstanceNumber).OrderBy(x => x.InstanceNumber).FirstOrDefault();
+            var next = DicomList.Where(x => x.InstanceNumber > currentInstanceNumber).OrderBy(x => x.InstanceNumber).FirstOrDefault();
             // At the last file the search wraps to the lowest instance number.
-            if (temp1 == null)
+            if (next == null)
             {
-                temp1 = DicomList.Where(x => x.InstanceNumber < currentInstanceNumber).OrderBy(x => x.InstanceNumber).FirstOrDefault();
+                next = DicomList.Where(x => x.InstanceNumber < currentInstanceNumber).OrderBy(x => x.InstanceNumber).FirstOrDefault();
             }
-            LoadDicomTags(temp1);
+            LoadDicomTags(next);
         }
 
         /// <summary>
